@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace FitnessTime.Controllers
+{
+    public partial class CustomerController : Controller
+    {
+    }
+}

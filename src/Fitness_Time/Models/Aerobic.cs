@@ -1,0 +1,14 @@
+using System;
+using System.Web;
+
+namespace FitnessTime.Models
+{
+    public class Aerobic
+    {
+        public int Id { get; set; }
+        public DateTime JoiningDate { get; set; }
+        public int Uid { get; set; }
+
+        public virtual User User { get; set; }
+    }
+}
