@@ -7,7 +7,7 @@ using FitnessTime.Models;
 
 namespace FitnessTime.Controllers
 {
-    public class CustomerController : Controller
+    public partial class CustomerController : Controller
     {
         public ActionResult Index()
         {
@@ -105,7 +105,7 @@ namespace FitnessTime.Controllers
                 var obj = context1.Users.Find(ida);
                 if (obj.Type == "Premium")
                 {
-                    ViewBag.Aerobcis = true;
+                    ViewBag.Aerobics = true;
                     ViewBag.Yoga = true;
                     ViewBag.Physical = true;
                     ViewBag.Cardio = true;

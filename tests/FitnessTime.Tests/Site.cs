@@ -1,0 +1,136 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace FitnessTime.Tests;
+
+// Starts the program as start.sh does, on its own port and a fresh database, for every test class.
+public sealed class Site : IDisposable
+{
+    public const string Url = "http://127.0.0.1:8090";
+    public const string AdminEmail = "admin@fitnesstime.local", AdminPassword = "admin12345";
+    static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+    static readonly string Db = Path.Combine(Root, "src/App_Data/FitnessTime.db");
+    readonly Process host;
+    readonly StringBuilder output = new StringBuilder();
+    int users;
+
+    public Site()
+    {
+        if (File.Exists(Db)) File.Move(Db, Db + ".bak", true);
+        var start = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = Root, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.Environment["PORT"] = "8090";
+        host = Process.Start(start);
+        host.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+        host.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+        host.BeginOutputReadLine();
+        host.BeginErrorReadLine();
+        for (var i = 0; ; i++)
+        {
+            try { new Browser().Get("/").Wait(); return; }
+            catch (Exception) when (i < 300) { Thread.Sleep(1000); }
+        }
+    }
+
+    public string Output { get { lock (output) return output.ToString(); } }
+
+    public void Dispose()
+    {
+        host.Kill(true);
+        host.WaitForExit();
+        File.Delete(Db);
+        if (File.Exists(Db + ".bak")) File.Move(Db + ".bak", Db);
+    }
+
+    // Runs SQL on the program's database, for rows that no page can make (an earlier month's).
+    public void Sql(string sql) => Process.Start("sqlite3", new[] { Db, sql }).WaitForExit();
+
+    public string NewEmail(string who) => $"{who}{Interlocked.Increment(ref users)}@fitness.test";
+
+    public async Task<Browser> Admin()
+    {
+        var admin = new Browser();
+        await admin.Post("/Home/SignIn", "Email=" + AdminEmail, "Password=" + AdminPassword);
+        return admin;
+    }
+
+    public async Task<Person> SignUp(string name = "Carl Customer")
+    {
+        var email = NewEmail("customer");
+        await new Browser().Post("/Home/SignUp", "Name=" + name, "Email=" + email, "Password=password1", "PhoneNumber=03001234567", "Agree=true");
+        return new Person(email, IdOf(await (await Admin()).Get("/Admin/CustomerRequests"), email));
+    }
+
+    // An active customer, signed in; a Premium one has had its request accepted.
+    public async Task<Person> Customer(bool premium = false)
+    {
+        var person = await SignUp();
+        var admin = await Admin();
+        await admin.Get("/Admin/Verify?Id=" + person.Id);
+        if (premium)
+        {
+            await person.SignIn();
+            await person.Browser.Get("/Customer/ReqPremium");
+            await admin.Get("/Admin/MemAccept?Id=" + person.Id);
+        }
+        Assert.Equal("Redirect: /Customer", await person.SignIn());
+        return person;
+    }
+
+    public async Task<Person> Staff(string authority)
+    {
+        var email = NewEmail(authority.ToLower());
+        var admin = await Admin();
+        await admin.Post("/Admin/AddStaff", "Name=Sam " + authority, "Email=" + email, "Password=password1", "PhoneNumber=03001234567",
+            "Gender=Male", "Authority=" + authority, "Type=Full Time");
+        var person = new Person(email, IdOf(await admin.Get("/Admin/ExploreStaff"), email));
+        await person.SignIn();
+        return person;
+    }
+
+    // The id in the first form after the person's email on a list page.
+    public static int IdOf(string page, string email) =>
+        int.Parse(Regex.Match(page, Regex.Escape(email) + @".*?name=""id"" value=""(\d+)""", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value);
+}
+
+public class Person(string email, int id)
+{
+    public string Email = email, Password = "password1";
+    public int Id = id;
+    public Browser Browser = new Browser();
+
+    public Task<string> SignIn() => Browser.Post("/Home/SignIn", "Email=" + Email, "Password=" + Password);
+}
+
+// A cookie-keeping client that reads each reply as a user would see it.
+public class Browser
+{
+    readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
+        { BaseAddress = new Uri(Site.Url), Timeout = TimeSpan.FromMinutes(5) };
+
+    public async Task<string> Get(string path) => await Read(await http.GetAsync(path));
+
+    public async Task<string> Post(string path, params string[] fields) =>
+        await Read(await http.PostAsync(path, new FormUrlEncodedContent(fields.Select(f => f.Split('=', 2)).Select(f => KeyValuePair.Create(f[0], f[1])))));
+
+    public async Task<string> PostWithFile(string path, params string[] fields)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var f in fields.Select(f => f.Split('=', 2))) form.Add(new StringContent(f[1]), f[0]);
+        form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("GIF89a")), "file", "me.gif");
+        return await Read(await http.PostAsync(path, form));
+    }
+
+    static async Task<string> Read(HttpResponseMessage reply)
+    {
+        var body = await reply.Content.ReadAsStringAsync();
+        if (reply.StatusCode == HttpStatusCode.Found) return "Redirect: " + reply.Headers.Location;
+        if (!reply.IsSuccessStatusCode) throw new HttpRequestException($"{reply.StatusCode}: {body}");
+        return reply.Content.Headers.ContentType?.MediaType == "application/json" ? System.Text.Json.JsonSerializer.Deserialize<string>(body) : WebUtility.HtmlDecode(body);
+    }
+}
+
+[CollectionDefinition("site")]
+public class SiteCollection : ICollectionFixture<Site> { }
