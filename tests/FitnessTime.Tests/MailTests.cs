@@ -1,0 +1,27 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace FitnessTime.Tests;
+
+[Collection("site")]
+public class MailTests(Site site)
+{
+    [Fact]
+    public async Task ForgotPassMailsANewPasswordThatSignsIn()
+    {
+        var customer = await site.Customer();
+        Assert.Contains("action=\"/Home/ForgotPass\"", await new Browser().Get("/Home/SignIn"));
+        Assert.Equal("New Password has been sent to your email.", await new Browser().Get("/Home/ForgotPass?e=" + customer.Email));
+        var mail = Regex.Match(site.Output, $@"To: {Regex.Escape(customer.Email)}.*?Your New Password is: <b>(\w+)</b>", RegexOptions.Singleline);
+        Assert.True(mail.Success, site.Output);
+        Assert.Contains("Incorrect Password!", await customer.SignIn());
+        customer.Password = mail.Groups[1].Value;
+        Assert.Equal("Redirect: /Customer", await customer.SignIn());
+    }
+
+    [Fact]
+    public async Task ForgotPassRefusesAnUnknownEmail()
+    {
+        Assert.Equal("This Email is not registered.", await new Browser().Get("/Home/ForgotPass?e=" + site.NewEmail("nobody")));
+    }
+}
