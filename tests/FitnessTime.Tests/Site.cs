@@ -90,9 +90,9 @@ public sealed class Site : IDisposable
         return person;
     }
 
-    // The id in the first form after the person's email on a list page.
-    public static int IdOf(string page, string email) =>
-        int.Parse(Regex.Match(page, Regex.Escape(email) + @".*?name=""id"" value=""(\d+)""", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value);
+    // The id in the first form after a text (a person's email, a request's details) on a list page.
+    public static int IdOf(string page, string text, string field = "id") =>
+        int.Parse(Regex.Match(page, Regex.Escape(text) + $@".*?name=""{field}"" value=""(\d+)""", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value);
 }
 
 public class Person(string email, int id)
@@ -134,3 +134,34 @@ public class Browser
 
 [CollectionDefinition("site")]
 public class SiteCollection : ICollectionFixture<Site> { }
+
+public static class Pages
+{
+    // A figure in a two-column table row, as the admin's dashboard and dues lists show them.
+    public static int Figure(string page, string label) =>
+        int.Parse(Regex.Match(page, $@"<td>{label}</td><td>(-?\d+)</td>").Groups[1].Value);
+
+    // Profile settings, the picture upload, the email-in-use message, change password and log out, as each role has them.
+    public static async Task ProfileWorks(Person person, string controller, string takenEmail)
+    {
+        var page = await person.Browser.Get($"/{controller}/ProfileSettings");
+        var fields = Regex.Matches(page, @"<input[^>]*name=""(\w+)""[^>]*value=""([^""]*)""").Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value).ToList();
+        string[] renamed = [.. fields.Where(f => !f.StartsWith("Name=")), "Name=Renamed Person"];
+        Assert.Contains("Your changes have been saved.", await person.Browser.PostWithFile($"/{controller}/ProfileSettings", renamed));
+        page = await person.Browser.Get($"/{controller}/ProfileSettings");
+        Assert.Contains("value=\"Renamed Person\"", page);
+        Assert.Matches(@"/images/Profile/\w+_[\w-]+\.gif", page);
+        Assert.Contains("This Email Address is already in use.", await person.Browser.PostWithFile($"/{controller}/ProfileSettings",
+            [.. renamed.Where(f => !f.StartsWith("Email=")), "Email=" + takenEmail]));
+        Assert.Equal("Old Password isn't correct...", await person.Browser.Get($"/{controller}/ChangePass?o=wrong&n=password9&c=password9"));
+        Assert.Equal("Password and Confirm Password must be the same...", await person.Browser.Get($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password8"));
+        Assert.Equal("Password Changed.", await person.Browser.Get($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password9"));
+        Assert.Equal("Redirect: /", await person.Browser.Get($"/{controller}/Logout"));
+        Assert.Equal("Redirect: /Home/SignIn", await person.Browser.Get($"/{controller}/Index"));
+        var old = person.Password;
+        person.Password = "password9";
+        Assert.StartsWith("Redirect: /", await person.SignIn());
+        await person.Browser.Get($"/{controller}/ChangePass?o=password9&n={old}&c={old}");
+        person.Password = old;
+    }
+}
