@@ -74,10 +74,3 @@ const char *sqlite3_column_text_interop(sqlite3_stmt *stmt, int i, int *len)
     *len = sqlite3_column_bytes(stmt, i);
     return p;
 }
-
-const char *sqlite3_value_text_interop(sqlite3_value *value, int *len)
-{
-    const char *p = (const char *)sqlite3_value_text(value);
-    *len = sqlite3_value_bytes(value);
-    return p;
-}
