@@ -56,18 +56,19 @@ public sealed class Site : IDisposable
         return admin;
     }
 
-    public async Task<Person> SignUp(string name = "Carl Customer")
+    public async Task<Person> SignUp(Browser admin = null)
     {
         var email = NewEmail("customer");
-        await new Browser().Post("/Home/SignUp", "Name=" + name, "Email=" + email, "Password=password1", "PhoneNumber=03001234567", "Agree=true");
-        return new Person(email, IdOf(await (await Admin()).Get("/Admin/CustomerRequests"), email));
+        await new Browser().Post("/Home/SignUp", "Name=Carl Customer", "Email=" + email, "Password=password1", "PhoneNumber=03001234567", "Agree=true");
+        admin ??= await Admin();
+        return new Person(email, IdOf(await admin.Get("/Admin/CustomerRequests"), email));
     }
 
     // An active customer, signed in; a Premium one has had its request accepted.
     public async Task<Person> Customer(bool premium = false)
     {
-        var person = await SignUp();
         var admin = await Admin();
+        var person = await SignUp(admin);
         await admin.Get("/Admin/Verify?Id=" + person.Id);
         if (premium)
         {
