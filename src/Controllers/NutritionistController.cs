@@ -113,6 +113,7 @@ namespace FitnessTime.Controllers
                         #endregion
 
                         FitnessTimeEntity db = new FitnessTimeEntity();
+                        UserToUpdate.Id = Convert.ToInt32(Session["Id"]);
                         User User = db.Users.SingleOrDefault(m => m.Email == UserToUpdate.Email);
 
                         if (User != null)
@@ -126,8 +127,6 @@ namespace FitnessTime.Controllers
                                 UpdatedUser.PhoneNumber = UserToUpdate.PhoneNumber;
                                 UpdatedUser.Address = UserToUpdate.Address;
                                 UpdatedUser.DateOfJoining = UserToUpdate.DateOfJoining;
-                                UpdatedUser.Authority = UserToUpdate.Authority;
-                                UpdatedUser.Status = UserToUpdate.Status;
                                 UpdatedUser.Password = UserToUpdate.Password;
                                 UpdatedUser.Type = UserToUpdate.Type;
                                 UpdatedUser.Gender = UserToUpdate.Gender;
@@ -135,11 +134,11 @@ namespace FitnessTime.Controllers
 
                                 #region SaveChanges
                                 HttpPostedFileBase file = Request.Files[0];
-                                if (file.ContentLength != 0)
+                                if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(file.FileName).ToLower()))
                                 {
                                     #region SaveToWebFolder
                                     string ext = System.IO.Path.GetExtension(file.FileName);
-                                    string CurrentDate = DateTime.Today.ToString("yyMMddHHmm");
+                                    string CurrentDate = DateTime.Now.ToString("yyMMddHHmm");
                                     string GUID = Guid.NewGuid().ToString("D");
                                     string FileName = CurrentDate + "_" + GUID + ext;
                                     string Server_Location = Server.MapPath("~/images/Profile/");
@@ -172,8 +171,6 @@ namespace FitnessTime.Controllers
                             UpdatedUser.PhoneNumber = UserToUpdate.PhoneNumber;
                             UpdatedUser.Address = UserToUpdate.Address;
                             UpdatedUser.DateOfJoining = UserToUpdate.DateOfJoining;
-                            UpdatedUser.Authority = UserToUpdate.Authority;
-                            UpdatedUser.Status = UserToUpdate.Status;
                             UpdatedUser.Password = UserToUpdate.Password;
                             UpdatedUser.Type = UserToUpdate.Type;
                             UpdatedUser.Gender = UserToUpdate.Gender;
@@ -181,11 +178,11 @@ namespace FitnessTime.Controllers
 
                             #region SaveChanges
                             HttpPostedFileBase file = Request.Files[0];
-                            if (file.ContentLength != 0)
+                            if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(file.FileName).ToLower()))
                             {
                                 #region SaveToWebFolder
                                 string ext = System.IO.Path.GetExtension(file.FileName);
-                                string CurrentDate = DateTime.Today.ToString("yyMMddHHmm");
+                                string CurrentDate = DateTime.Now.ToString("yyMMddHHmm");
                                 string GUID = Guid.NewGuid().ToString("D");
                                 string FileName = CurrentDate + "_" + GUID + ext;
                                 string Server_Location = Server.MapPath("~/images/Profile/");
@@ -214,6 +211,7 @@ namespace FitnessTime.Controllers
         }
 
         // POST: Change Password
+        [HttpPost]
         public JsonResult ChangePass(string o, string n, string c)
         {
             if (Session["Id"] != null)
@@ -255,6 +253,7 @@ namespace FitnessTime.Controllers
         }
 
         // POST: Nutritionst Accept Request
+        [HttpPost]
         public JsonResult AcceptReq(string a, string b, string c, string d, string e)
         {
             if (Session["Id"] != null)
@@ -266,6 +265,10 @@ namespace FitnessTime.Controllers
                         FitnessTimeEntity db = new FitnessTimeEntity();
                         int id = Convert.ToInt32(e);
                         AppointmentRequest DeleteRequest = db.AppointmentRequests.Find(id);
+                        if (DeleteRequest == null)
+                        {
+                            return Json("Kam hogya.", JsonRequestBehavior.AllowGet);
+                        }
                         db.AppointmentRequests.Remove(DeleteRequest);
 
                         Appointment NewAppointment = new Appointment();
@@ -291,6 +294,7 @@ namespace FitnessTime.Controllers
         }
 
         // POST: Nutritionst Reject Request
+        [HttpPost]
         public JsonResult RejectReq(string a, string b, string c, string d, string e)
         {
             if (Session["Id"] != null)
@@ -302,6 +306,10 @@ namespace FitnessTime.Controllers
                         FitnessTimeEntity db = new FitnessTimeEntity();
                         int id = Convert.ToInt32(e);
                         AppointmentRequest DeleteRequest = db.AppointmentRequests.Find(id);
+                        if (DeleteRequest == null)
+                        {
+                            return Json("Kam hogya", JsonRequestBehavior.AllowGet);
+                        }
                         db.AppointmentRequests.Remove(DeleteRequest);
 
                         Appointment NewAppointment = new Appointment();

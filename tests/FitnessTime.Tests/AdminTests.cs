@@ -10,7 +10,7 @@ public class AdminTests(Site site)
     {
         var admin = await site.Admin();
         Assert.Contains("action=\"/Admin/EquipMe\"", await admin.Get("/Admin/Index"));
-        Assert.Equal("Successfully Added...", await admin.Get("/Admin/EquipMe?a=Rowing+Machine&b=Air+resistance&d=1500"));
+        Assert.Equal("Successfully Added...", await admin.Post("/Admin/EquipMe?a=Rowing+Machine&b=Air+resistance&d=1500"));
         Assert.Contains("<td>Rowing Machine</td><td>Air resistance</td>", await admin.Get("/Admin/Index"));
     }
 
@@ -24,10 +24,13 @@ public class AdminTests(Site site)
         await admin.Post("/Admin/AddExpenses", "Type=Rent", "Amount=300");
         var lastMonth = DateTime.Now.AddMonths(-1);
         site.Sql($"INSERT INTO Expenses (Type, Amount, Date) VALUES ('Bill', 5000, '{lastMonth:yyyy-MM-dd HH:mm:ss}')");
+        var lastYear = DateTime.Now.AddYears(-1);
+        site.Sql($"INSERT INTO Expenses (Type, Amount, Date) VALUES ('Bill', 7000, '{lastYear:yyyy-MM-dd HH:mm:ss}')");
         var after = await admin.Get("/Admin/Index");
         foreach (var (label, added) in new[] { ("Staff Pay", 100), ("Bills", 200), ("Other Expenses", 300), ("Expenses", 600), ("Profit", -600) })
             Assert.Equal(Pages.Figure(before, label) + added, Pages.Figure(after, label));
         Assert.Contains($"<td>{lastMonth:MMMM yyyy}</td><td>5000</td>", after);
+        Assert.Contains($"<td>{lastYear:MMMM yyyy}</td><td>7000</td>", after);
     }
 
     [Fact]
@@ -70,19 +73,19 @@ public class AdminTests(Site site)
         var before = await admin.Get("/Admin/Index");
         var customer = await site.SignUp();
         Assert.Contains("action=\"/Admin/Verify\"", await admin.Get("/Admin/CustomerRequests"));
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/Verify?Id=" + customer.Id));
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/Verify?Id=" + customer.Id));
         Assert.Equal("Redirect: /Customer", await customer.SignIn());
-        await customer.Browser.Get("/Customer/ReqPremium");
+        await customer.Browser.Post("/Customer/ReqPremium");
         Assert.Contains("action=\"/Admin/MemAccept\"", await admin.Get("/Admin/CustomerRequests"));
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/MemAccept?Id=" + customer.Id));
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/MemAccept?Id=" + customer.Id));
         var after = await admin.Get("/Admin/Index");
         Assert.Equal(Pages.Figure(before, "Admissions") + 1000, Pages.Figure(after, "Admissions"));
         Assert.Equal(Pages.Figure(before, "Premium") + 2000, Pages.Figure(after, "Premium"));
         Assert.Contains($"{customer.Email}</td><td>03001234567</td><td>Customer</td><td>Premium</td>", await admin.Get("/Admin/SearchPeople"));
 
         var other = await site.Customer();
-        await other.Browser.Get("/Customer/ReqPremium");
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/Reject?Id=" + other.Id));
+        await other.Browser.Post("/Customer/ReqPremium");
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/Reject?Id=" + other.Id));
         Assert.Contains($"{other.Email}</td><td>03001234567</td><td>Customer</td><td>Regular</td>", await admin.Get("/Admin/SearchPeople"));
     }
 
@@ -92,16 +95,17 @@ public class AdminTests(Site site)
         var admin = await site.Admin();
         await admin.Post("/Admin/UpdateFee", "Admission=1000", "Aerobics=410", "Yoga=420", "Physical=430", "Cardio=440", "PremiumRegistration=2000", "PremiumMonthly=3300");
         var regular = await site.Customer();
-        await regular.Browser.Get("/Customer/JoinA");
-        await regular.Browser.Get("/Customer/JoinC");
+        await regular.Browser.Post("/Customer/JoinA");
+        await regular.Browser.Post("/Customer/JoinC");
         var premium = await site.Customer(premium: true);
+        site.Sql($"INSERT INTO Incomes (Name, Amount, Date, Uid) VALUES ('Regular', 850, '{DateTime.Now.AddYears(-1):yyyy-MM-dd HH:mm:ss}', {regular.Id})");
         var people = await admin.Get("/Admin/SearchPeople");
         Assert.Contains("action=\"/Admin/VerifyFee\"", people);
         Assert.Matches($@"{regular.Email}</td>.*?<td>Dues: 850</td>", people);
         Assert.Matches($@"{premium.Email}</td>.*?<td>Dues: 3300</td>", people);
         var monthly = Pages.Figure(await admin.Get("/Admin/Index"), "Monthly Fees");
-        Assert.Equal("Kam ho gya", await admin.Get($"/Admin/VerifyFee?id={regular.Id}&am=850"));
-        Assert.Equal("Kam ho gya", await admin.Get($"/Admin/VerifyFee?id={premium.Id}&am=3300"));
+        Assert.Equal("Kam ho gya", await admin.Post($"/Admin/VerifyFee?id={regular.Id}&am=850"));
+        Assert.Equal("Kam ho gya", await admin.Post($"/Admin/VerifyFee?id={premium.Id}&am=3300"));
         people = await admin.Get("/Admin/SearchPeople");
         Assert.Matches($@"{regular.Email}</td>.*?<td>Dues: 0</td>", people);
         Assert.Matches($@"{premium.Email}</td>.*?<td>Dues: 0</td>", people);
@@ -113,23 +117,23 @@ public class AdminTests(Site site)
     {
         var admin = await site.Admin();
         var customer = await site.Customer();
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/Block?Id=" + customer.Id));
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/Block?Id=" + customer.Id));
         Assert.Contains("Your Account is Blocked.", await customer.SignIn());
         Assert.Contains("action=\"/Admin/Unblock\"", await admin.Get("/Admin/SearchPeople"));
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/Unblock?Id=" + customer.Id));
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/Unblock?Id=" + customer.Id));
         Assert.Equal("Redirect: /Customer", await customer.SignIn());
 
-        Assert.Equal("Notifcation to pay dues has been sent to all customers...", await admin.Get("/Admin/Notify"));
+        Assert.Equal("Notifcation to pay dues has been sent to all customers...", await admin.Post("/Admin/Notify"));
         Assert.Contains("Please pay your Dues Soon...", await customer.Browser.Get("/Customer/Notifications"));
 
         var trainer = await site.Staff("Trainer");
-        await customer.Browser.Get("/Customer/Hire?id=" + trainer.Id);
+        await customer.Browser.Post("/Customer/Hire?id=" + trainer.Id);
         await customer.Browser.Post("/Customer/Appointment", "Details=Diet plan for " + customer.Email);
         var nutritionist = await site.Staff("Nutritionist");
         var request = Site.IdOf(await nutritionist.Browser.Get("/Nutritionist/NewRequests"), "Diet plan for " + customer.Email, "e");
-        await nutritionist.Browser.Get($"/Nutritionist/AcceptReq?a=Bring+reports&b=2030-01-02&c=10:00&d={customer.Id}&e={request}");
-        await admin.Get($"/Admin/VerifyFee?id={customer.Id}&am=500");
-        Assert.Equal("Kam ho gya", await admin.Get("/Admin/Delete?Id=" + customer.Id));
+        await nutritionist.Browser.Post($"/Nutritionist/AcceptReq?a=Bring+reports&b=2030-01-02&c=10:00&d={customer.Id}&e={request}");
+        await admin.Post($"/Admin/VerifyFee?id={customer.Id}&am=500");
+        Assert.Equal("Kam ho gya", await admin.Post("/Admin/Delete?Id=" + customer.Id));
         Assert.DoesNotContain(customer.Email, await admin.Get("/Admin/SearchPeople"));
         Assert.Contains("User Doesn't Exist...", await customer.SignIn());
     }
@@ -151,5 +155,11 @@ public class AdminTests(Site site)
             Assert.Equal("Redirect: /Home/SignIn", await customer.Browser.Get("/Admin/" + page));
             Assert.Equal("Redirect: /Home/SignIn", await new Browser().Get("/Admin/" + page));
         }
+        foreach (var action in new[] { "Verify", "VerifyFee", "MemAccept", "Reject", "Block", "Unblock", "Delete", "Notify" })
+        {
+            Assert.Equal("Please Login again...", await customer.Browser.Post($"/Admin/{action}?Id={customer.Id}&id={customer.Id}&am=1"));
+            Assert.Equal("Please Login again...", await new Browser().Post($"/Admin/{action}?Id={customer.Id}&id={customer.Id}&am=1"));
+        }
+        Assert.Equal("Redirect: /Customer", await customer.SignIn());
     }
 }

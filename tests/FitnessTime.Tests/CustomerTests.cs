@@ -13,16 +13,16 @@ public class CustomerTests(Site site)
         Assert.Contains(customer.Email, page);
         Assert.Contains("<td>Aerobics</td><td>Not joined</td>", page);
         foreach (var program in new[] { "A", "Y", "P", "C" })
-            Assert.Equal("Kam ho gya", await customer.Browser.Get("/Customer/Join" + program));
+            Assert.Equal("Kam ho gya", await customer.Browser.Post("/Customer/Join" + program));
         page = await customer.Browser.Get("/Customer/Index");
         foreach (var program in new[] { "Aerobics", "Yoga", "Physical", "Cardio" })
             Assert.Contains($"<td>{program}</td><td>Joined</td>", page);
-        Assert.Contains("href=\"/Customer/LeaveC\"", page);
+        Assert.Contains("action=\"/Customer/LeaveC\"", page);
         foreach (var program in new[] { "A", "Y", "P", "C" })
-            Assert.Equal("Kam ho gya", await customer.Browser.Get("/Customer/Leave" + program));
+            Assert.Equal("Kam ho gya", await customer.Browser.Post("/Customer/Leave" + program));
         Assert.Contains("<td>Cardio</td><td>Not joined</td>", await customer.Browser.Get("/Customer/Index"));
 
-        Assert.Equal("Kam ho gya", await customer.Browser.Get("/Customer/ReqPremium"));
+        Assert.Equal("Kam ho gya", await customer.Browser.Post("/Customer/ReqPremium"));
         Assert.Contains("Premium membership requested.", await customer.Browser.Get("/Customer/Index"));
         Assert.Contains(customer.Email, (await (await site.Admin()).Get("/Admin/CustomerRequests")).Split("Premium Requests")[1]);
     }
@@ -73,13 +73,13 @@ public class CustomerTests(Site site)
     {
         var customer = await site.Customer();
         var coach = await site.Staff("Coach");
-        var hire = $"href=\"/Customer/Hire/{coach.Id}\"";
+        var hire = $"action=\"/Customer/Hire/{coach.Id}\"";
         Assert.Contains(hire, await customer.Browser.Get("/Customer/Trainers"));
-        Assert.Equal("Kam ho gya", await customer.Browser.Get("/Customer/Hire/" + coach.Id));
+        Assert.Equal("Kam ho gya", await customer.Browser.Post("/Customer/Hire/" + coach.Id));
         var page = await customer.Browser.Get("/Customer/Trainers");
-        Assert.Contains($"href=\"/Customer/Layoff/{coach.Id}\"", page);
+        Assert.Contains($"action=\"/Customer/Layoff/{coach.Id}\"", page);
         Assert.DoesNotContain(hire, page);
-        Assert.Equal("Kam ho gya", await customer.Browser.Get("/Customer/Layoff/" + coach.Id));
+        Assert.Equal("Kam ho gya", await customer.Browser.Post("/Customer/Layoff/" + coach.Id));
         Assert.Contains(hire, await customer.Browser.Get("/Customer/Trainers"));
     }
 
@@ -119,5 +119,11 @@ public class CustomerTests(Site site)
             Assert.Equal("Redirect: /Home/SignIn", await unpaid.Browser.Get("/Customer/" + page));
             Assert.Equal("Redirect: /Home/SignIn", await trainer.Browser.Get("/Customer/" + page));
         }
+        foreach (var action in new[] { "Hire/" + trainer.Id, "Layoff/" + trainer.Id, "ReqPremium", "JoinA", "LeaveA", "JoinY", "LeaveY", "JoinP", "LeaveP", "JoinC", "LeaveC" })
+        {
+            Assert.Equal("Please Login again...", await unpaid.Browser.Post("/Customer/" + action));
+            Assert.Equal("Please Login again...", await trainer.Browser.Post("/Customer/" + action));
+        }
+        await Assert.ThrowsAsync<HttpRequestException>(async () => await (await site.Customer()).Browser.Get("/Customer/JoinA"));
     }
 }

@@ -69,12 +69,12 @@ public sealed class Site : IDisposable
     {
         var admin = await Admin();
         var person = await SignUp(admin);
-        await admin.Get("/Admin/Verify?Id=" + person.Id);
+        await admin.Post("/Admin/Verify?Id=" + person.Id);
         if (premium)
         {
             await person.SignIn();
-            await person.Browser.Get("/Customer/ReqPremium");
-            await admin.Get("/Admin/MemAccept?Id=" + person.Id);
+            await person.Browser.Post("/Customer/ReqPremium");
+            await admin.Post("/Admin/MemAccept?Id=" + person.Id);
         }
         Assert.Equal("Redirect: /Customer", await person.SignIn());
         return person;
@@ -154,15 +154,15 @@ public static class Pages
         Assert.Matches(@"/images/Profile/\w+_[\w-]+\.gif", page);
         Assert.Contains("This Email Address is already in use.", await person.Browser.PostWithFile($"/{controller}/ProfileSettings",
             [.. renamed.Where(f => !f.StartsWith("Email=")), "Email=" + takenEmail]));
-        Assert.Equal("Old Password isn't correct...", await person.Browser.Get($"/{controller}/ChangePass?o=wrong&n=password9&c=password9"));
-        Assert.Equal("Password and Confirm Password must be the same...", await person.Browser.Get($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password8"));
-        Assert.Equal("Password Changed.", await person.Browser.Get($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password9"));
+        Assert.Equal("Old Password isn't correct...", await person.Browser.Post($"/{controller}/ChangePass?o=wrong&n=password9&c=password9"));
+        Assert.Equal("Password and Confirm Password must be the same...", await person.Browser.Post($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password8"));
+        Assert.Equal("Password Changed.", await person.Browser.Post($"/{controller}/ChangePass?o={person.Password}&n=password9&c=password9"));
         Assert.Equal("Redirect: /", await person.Browser.Get($"/{controller}/Logout"));
         Assert.Equal("Redirect: /Home/SignIn", await person.Browser.Get($"/{controller}/Index"));
         var old = person.Password;
         person.Password = "password9";
         Assert.StartsWith("Redirect: /", await person.SignIn());
-        await person.Browser.Get($"/{controller}/ChangePass?o=password9&n={old}&c={old}");
+        await person.Browser.Post($"/{controller}/ChangePass?o=password9&n={old}&c={old}");
         person.Password = old;
     }
 }

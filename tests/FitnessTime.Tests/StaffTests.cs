@@ -12,9 +12,9 @@ public class StaffTests(Site site)
         foreach (var trainer in new[] { await site.Staff("Trainer"), await site.Staff("Coach") })
         {
             Assert.DoesNotContain(customer.Email, await trainer.Browser.Get("/Trainer/Index"));
-            await customer.Browser.Get("/Customer/Hire/" + trainer.Id);
+            await customer.Browser.Post("/Customer/Hire/" + trainer.Id);
             Assert.Contains(customer.Email, await trainer.Browser.Get("/Trainer/Index"));
-            await customer.Browser.Get("/Customer/Layoff/" + trainer.Id);
+            await customer.Browser.Post("/Customer/Layoff/" + trainer.Id);
             Assert.DoesNotContain(customer.Email, await trainer.Browser.Get("/Trainer/Index"));
         }
     }
@@ -58,12 +58,13 @@ public class StaffTests(Site site)
             Assert.Contains($"action=\"/Nutritionist/AcceptReq\"", requests);
             Assert.Contains($"formaction=\"/Nutritionist/RejectReq\"", requests);
             var id = Site.IdOf(requests, $"{answer} for {customer.Email}", "e");
-            Assert.StartsWith("Kam hogya", await nutritionist.Browser.Get($"/Nutritionist/{answer}?a={details}&b={day:yyyy-MM-dd}&c=10:30&d={customer.Id}&e={id}"));
+            Assert.StartsWith("Kam hogya", await nutritionist.Browser.Post($"/Nutritionist/{answer}?a={details}&b={day:yyyy-MM-dd}&c=10:30&d={customer.Id}&e={id}"));
             Assert.DoesNotContain($"{answer} for {customer.Email}", await nutritionist.Browser.Get("/Nutritionist/NewRequests"));
         }
         var home = await nutritionist.Browser.Get("/Nutritionist/Index");
         Assert.Contains($"<td>Carl Customer</td><td>{day:dddd, dd MMMM yyyy}</td><td>10:30</td><td>Bring your reports</td>", home);
         Assert.DoesNotContain("Fully booked", home);
+        site.Sql("DELETE FROM News");
         var notes = await customer.Browser.Get("/Customer/Notifications");
         Assert.Contains($"You Appointment has been scheduled at 10:30 on {day:dddd, dd MMMM yyyy} with Sam Nutritionist.", notes);
         Assert.Contains("You Appointment has been denied by: Sam Nutritionist.", notes);
@@ -83,6 +84,6 @@ public class StaffTests(Site site)
         foreach (var page in new[] { "Trainer/Index", "Trainer/Notifications", "Trainer/SendTips", "Trainer/ProfileSettings", "Nutritionist/Index",
             "Nutritionist/NewRequests", "Nutritionist/Notifications", "Nutritionist/SendTips", "Nutritionist/ProfileSettings" })
             Assert.Equal("Redirect: /Home/SignIn", await customer.Browser.Get("/" + page));
-        Assert.Equal("Please Login again...", await customer.Browser.Get("/Nutritionist/AcceptReq?a=x&b=2030-01-01&c=1&d=1&e=1"));
+        Assert.Equal("Please Login again...", await customer.Browser.Post("/Nutritionist/AcceptReq?a=x&b=2030-01-01&c=1&d=1&e=1"));
     }
 }

@@ -51,8 +51,8 @@ public class VisitorTests(Site site)
         var customer = await site.SignUp();
         Assert.Contains("Please pay your Admission Fee to Activate your account.", await customer.SignIn());
         var admin = await site.Admin();
-        await admin.Get("/Admin/Verify?Id=" + customer.Id);
-        await admin.Get("/Admin/Block?Id=" + customer.Id);
+        await admin.Post("/Admin/Verify?Id=" + customer.Id);
+        await admin.Post("/Admin/Block?Id=" + customer.Id);
         Assert.Contains("Your Account is Blocked. Contact Admin to avoid inconvenience...", await customer.SignIn());
         Assert.Contains("Incorrect Password!", await new Browser().Post("/Home/SignIn", "Email=" + customer.Email, "Password=password2"));
         Assert.Contains("User Doesn't Exist...", await new Browser().Post("/Home/SignIn", "Email=" + site.NewEmail("nobody"), "Password=password1"));

@@ -95,7 +95,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (News.Any())
+                if (News.Any() || NewsList.Any())
                 {
                     NewsList.AddRange(News);
                     ViewBag.AllNews = NewsList;
@@ -209,7 +209,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (News.Any())
+                if (News.Any() || NewsList.Any())
                 {
                     NewsList.AddRange(News);
                     ViewBag.AllNews = NewsList;

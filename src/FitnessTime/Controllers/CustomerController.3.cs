@@ -12,8 +12,13 @@ namespace FitnessTime.Controllers
     public partial class CustomerController : Controller
     {
        
+        [HttpPost]
         public JsonResult LeaveY()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity sf = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);
             Yoga y = sf.Yogas.SingleOrDefault(m => m.Uid == uid);
@@ -25,8 +30,13 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult JoinP()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity sf = new FitnessTimeEntity();
             Physical p = new Physical();
             p.Id = 1;
@@ -37,8 +47,13 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult LeaveP()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity sf = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);
             Physical p = sf.Physicals.SingleOrDefault(m => m.Uid == uid);
@@ -50,8 +65,13 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult JoinC()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity sf = new FitnessTimeEntity();
             Cardio c = new Cardio();
             c.Id = 1;
@@ -62,8 +82,13 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult LeaveC()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity sf = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);         
             Cardio c = sf.Cardios.SingleOrDefault(m => m.Uid == uid);
@@ -154,7 +179,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (News.Any())
+                if (News.Any() || alN.Any())
                 {
                     alN.AddRange(News);
                     ViewBag.AllNews = alN;

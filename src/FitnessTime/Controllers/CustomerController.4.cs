@@ -96,7 +96,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (allNews.Any())
+                if (allNews.Any() || AppointmentNews.Any())
                 {
                     AppointmentNews.AddRange(allNews);
                     ViewBag.AllNews = AppointmentNews;

@@ -104,7 +104,7 @@ namespace FitnessTime.Controllers
                     }
                 }
 
-                if (notifications.Any())
+                if (notifications.Any() || allnews.Any())
                 {
                     allnews.AddRange(notifications);
                     ViewBag.AllNews = allnews;

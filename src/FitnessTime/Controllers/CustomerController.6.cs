@@ -90,7 +90,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (allNews.Any())
+                if (allNews.Any() || news.Any())
                 {
                     news.AddRange(allNews);
                     ViewBag.AllNews = news;
@@ -103,6 +103,7 @@ namespace FitnessTime.Controllers
                 }
 
                 var context = new FitnessTimeEntity();
+                UserToUpdate.Id = id;
                 var userCheck = context.Users.SingleOrDefault(m => m.Email == UserToUpdate.Email);
 
                 if (userCheck != null)
@@ -115,19 +116,16 @@ namespace FitnessTime.Controllers
                         user.PhoneNumber = UserToUpdate.PhoneNumber;
                         user.Address = UserToUpdate.Address;
                         user.DateOfJoining = UserToUpdate.DateOfJoining;
-                        user.Authority = UserToUpdate.Authority;
-                        user.Status = UserToUpdate.Status;
                         user.Password = UserToUpdate.Password;
-                        user.Type = UserToUpdate.Type;
                         user.Gender = UserToUpdate.Gender;
 
                         Session["Name"] = UserToUpdate.Name;
 
                         HttpPostedFileBase file = Request.Files[0];
-                        if (file.ContentLength != 0)
+                        if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
                         {
                             string ext = Path.GetExtension(file.FileName);
-                            string pictureName = DateTime.Today.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;
+                            string pictureName = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;
                             string path = Server.MapPath("~/images/Profile/");
                             file.SaveAs(path + pictureName);
                             user.Picture = pictureName;
@@ -151,19 +149,16 @@ namespace FitnessTime.Controllers
                 userNew.PhoneNumber = UserToUpdate.PhoneNumber;
                 userNew.Address = UserToUpdate.Address;
                 userNew.DateOfJoining = UserToUpdate.DateOfJoining;
-                userNew.Authority = UserToUpdate.Authority;
-                userNew.Status = UserToUpdate.Status;
                 userNew.Password = UserToUpdate.Password;
-                userNew.Type = UserToUpdate.Type;
                 userNew.Gender = UserToUpdate.Gender;
 
                 Session["Name"] = UserToUpdate.Name;
 
                 HttpPostedFileBase file1 = Request.Files[0];
-                if (file1.ContentLength != 0)
+                if (file1.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file1.FileName).ToLower()))
                 {
                     string ext = Path.GetExtension(file1.FileName);
-                    string pictureName = DateTime.Today.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;
+                    string pictureName = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;
                     string path = Server.MapPath("~/images/Profile/");
                     file1.SaveAs(path + pictureName);
                     userNew.Picture = pictureName;
@@ -179,6 +174,7 @@ namespace FitnessTime.Controllers
 
         }
 
+        [HttpPost]
         public JsonResult ChangePass(string o, string n, string c)
         {
             if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active"))

@@ -83,7 +83,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (news.Any())
+                if (news.Any() || allNews.Any())
                 {
                     allNews.AddRange(news);
                     ViewBag.AllNews = allNews;
@@ -175,7 +175,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (news.Any())
+                if (news.Any() || allNews.Any())
                 {
                     allNews.AddRange(news);
                     ViewBag.AllNews = allNews;

@@ -148,6 +148,7 @@ namespace FitnessTime.Controllers
                         ViewBag.AllNews = NewNewsList;
                         ViewBag.NewsCount = NewNewsList.Count;
                         FitnessTimeEntity UserDb = new FitnessTimeEntity();
+                        UserToUpdate.Id = Convert.ToInt32(Session["Id"]);
                         if (UserDb.Users.SingleOrDefault(m => m.Email == UserToUpdate.Email) == null)
                         {
                             User Profile = UserDb.Users.Find(UserToUpdate.Id);
@@ -156,8 +157,6 @@ namespace FitnessTime.Controllers
                             Profile.PhoneNumber = UserToUpdate.PhoneNumber;
                             Profile.Address = UserToUpdate.Address;
                             Profile.DateOfJoining = UserToUpdate.DateOfJoining;
-                            Profile.Authority = UserToUpdate.Authority;
-                            Profile.Status = UserToUpdate.Status;
                             Profile.Password = UserToUpdate.Password;
                             Profile.Type = UserToUpdate.Type;
                             Profile.Gender = UserToUpdate.Gender;
@@ -168,10 +167,10 @@ namespace FitnessTime.Controllers
                             Session["Name"] = UserToUpdate.Name;
                             Session["Type"] = UserToUpdate.Type;
                             var ImageFile = Request.Files[0];
-                            if (ImageFile.ContentLength != 0)
+                            if (ImageFile.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(ImageFile.FileName).ToLower()))
                             {
                                 var FileExtension = System.IO.Path.GetExtension(ImageFile.FileName);
-                                string filename = DateTime.Today.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
+                                string filename = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
                                 var location = Server.MapPath("~/images/Profile/");
                                 ImageFile.SaveAs(location + filename);
 
@@ -194,8 +193,6 @@ namespace FitnessTime.Controllers
                                 Profile.PhoneNumber = UserToUpdate.PhoneNumber;
                                 Profile.Address = UserToUpdate.Address;
                                 Profile.DateOfJoining = UserToUpdate.DateOfJoining;
-                                Profile.Authority = UserToUpdate.Authority;
-                                Profile.Status = UserToUpdate.Status;
                                 Profile.Password = UserToUpdate.Password;
                                 Profile.Type = UserToUpdate.Type;
                                 Profile.Gender = UserToUpdate.Gender;
@@ -205,10 +202,10 @@ namespace FitnessTime.Controllers
                                 Session["Name"] = UserToUpdate.Name;
                                 Session["Type"] = UserToUpdate.Type;
                                 var ImageFile = Request.Files[0];
-                                if (ImageFile.ContentLength != 0)
+                                if (ImageFile.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(ImageFile.FileName).ToLower()))
                                 {
                                     var FileExtension = System.IO.Path.GetExtension(ImageFile.FileName);
-                                    string filename = DateTime.Today.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
+                                    string filename = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
                                     var location = Server.MapPath("~/images/Profile/");
                                     ImageFile.SaveAs(location + filename);
                                     Profile.Picture = filename;
@@ -231,6 +228,7 @@ namespace FitnessTime.Controllers
             }
             return RedirectToAction("SignIn", "Home");
         }
+        [HttpPost]
         public JsonResult ChangePass(string o, string n, string c)
         {
             if (Session["Id"] != null)

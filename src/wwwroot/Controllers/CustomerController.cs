@@ -98,7 +98,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (news.Any())
+                if (news.Any() || allNews.Any())
                 {
                     allNews.AddRange(news);
                     ViewBag.AllNews = allNews;
@@ -240,7 +240,7 @@ namespace FitnessTime.Controllers
                         }
                     }
                 }
-                if (news.Any())
+                if (news.Any() || allNews.Any())
                 {
                     allNews.AddRange(news);
                     ViewBag.AllNews = allNews;
@@ -261,8 +261,13 @@ namespace FitnessTime.Controllers
             }
         }
 
+        [HttpPost]
         public JsonResult Hire(string id)
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             int myId = Convert.ToInt32(Session["Id"]);
             Trainer t = new Trainer();
@@ -277,19 +282,32 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult Layoff(string id)
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             int Uid = Convert.ToInt32(Session["Id"]);
             int Tid = Convert.ToInt32(id);
             Trainer t = db.Trainers.SingleOrDefault(m => m.Uid == Uid && m.Tid == Tid);
-            db.Trainers.Remove(t);
-            db.SaveChanges();
+            if (t != null)
+            {
+                db.Trainers.Remove(t);
+                db.SaveChanges();
+            }
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult ReqPremium()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(Session["Id"]));
             u.Type = "Requested";
@@ -297,8 +315,13 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult JoinA()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             Aerobic a = new Aerobic();
             a.Id = 1;
@@ -309,17 +332,30 @@ namespace FitnessTime.Controllers
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public JsonResult LeaveA()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             int id = Convert.ToInt32(Session["Id"]);
             Aerobic a = db.Aerobics.SingleOrDefault(m => m.Uid == id);
-            db.Aerobics.Remove(a);
-            db.SaveChanges();
+            if (a != null)
+            {
+                db.Aerobics.Remove(a);
+                db.SaveChanges();
+            }
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost]
         public JsonResult JoinY()
         {
+            if (Session["Id"] == null || !Session["Authority"].Equals("Customer") || !Session["Status"].Equals("Active"))
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             Yoga y = new Yoga();
             y.Id = 1;

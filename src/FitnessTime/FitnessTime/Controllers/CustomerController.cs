@@ -87,7 +87,7 @@ namespace FitnessTime.Controllers
                     }
                 }
 
-                if (allNews.Any())
+                if (allNews.Any() || appNews.Any())
                 {
                     appNews.AddRange(allNews);
                     ViewBag.AllNews = appNews;

@@ -66,7 +66,7 @@ namespace FitnessTime.Controllers
             return View();
         }
 
-        public JsonResult ForgotPass(string e)
+        public JsonResult ForgotPass(string e, string t = null)
         {
             FitnessTimeEntity db = new FitnessTimeEntity();
             var UserToReset = db.Users.SingleOrDefault(m => m.Email == e);
@@ -84,10 +84,12 @@ namespace FitnessTime.Controllers
                     }
                 }
                 var finalString = new String(stringChars);
+                // The mailed link carries this token; it holds until the password changes, so only the mailbox's owner can reset it
+                var token = BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(UserToReset.Id + UserToReset.Password))).Replace("-", "");
                 UserToReset.Password = finalString;
-                db.SaveChanges();
                 var toEmail = UserToReset.Email;
-                var body = "Your New Password is: <b>" + finalString + "</b>";
+                var link = Url.Action("ForgotPass", "Home", new { e = toEmail, t = token }, Request.Url.Scheme);
+                var body = t == token ? "Your New Password is: <b>" + finalString + "</b>" : "Open this link for a new password: <a href=\"" + link + "\">" + link + "</a>";
                 try
                 {
                     var fromAddress = new MailAddress("sender@mail.example", "FitnessTime - We Care About You...");
@@ -109,6 +111,11 @@ namespace FitnessTime.Controllers
                     mail.Body = message;
                     smtp.Timeout = 200000;
                     smtp.Send(mail);
+                    if (t != token)
+                    {
+                        return Json("A link for a new password has been sent to your email.", JsonRequestBehavior.AllowGet);
+                    }
+                    db.SaveChanges();
                     return Json("New Password has been sent to your email.", JsonRequestBehavior.AllowGet);
                 }
                 catch (Exception)

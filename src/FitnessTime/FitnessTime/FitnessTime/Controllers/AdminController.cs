@@ -19,7 +19,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Incom
                 List<Income> Thism = (from m in db.Incomes
-                                      where m.Date.Month == DateTime.Today.Month
+                                      where m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
                 if (Thism.Any())
                 {
@@ -32,7 +32,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Expenses
                 List<Expense> Thise = (from m in db.Expenses
-                                       where m.Date.Month == DateTime.Today.Month
+                                       where m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Expense>();
                 if (Thise.Any())
                 {
@@ -45,7 +45,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Monthly Income
                 List<Income> Thism1 = (from m in db.Incomes
-                                      where (m.Name == "Regular" || m.Name == "Premium Monthly") && m.Date.Month == DateTime.Today.Month
+                                      where (m.Name == "Regular" || m.Name == "Premium Monthly") && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
                 if (Thism1.Any())
                 {
@@ -58,7 +58,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Admission Income
                 List<Income> Thisa = (from m in db.Incomes
-                                       where m.Name == "Admission" && m.Date.Month == DateTime.Today.Month
+                                       where m.Name == "Admission" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Income>();
                 if (Thisa.Any())
                 {
@@ -71,7 +71,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Premium Income
                 List<Income> Thism2 = (from m in db.Incomes
-                                      where m.Name == "Premium" && m.Date.Month == DateTime.Today.Month
+                                      where m.Name == "Premium" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
                 if (Thism2.Any())
                 {
@@ -84,7 +84,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Staff Expense
                 List<Expense> Thise1 = (from m in db.Expenses
-                                       where m.Type == "Pay" && m.Date.Month == DateTime.Today.Month
+                                       where m.Type == "Pay" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Expense>();
                 if (Thise1.Any())
                 {
@@ -97,7 +97,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Bill Expense
                 List<Expense> Thise2 = (from m in db.Expenses
-                                        where m.Type == "Bill" && m.Date.Month == DateTime.Today.Month
+                                        where m.Type == "Bill" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                         select m).ToList<Expense>();
                 if (Thise2.Any())
                 {
@@ -110,7 +110,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of This Month's Other Expense
                 List<Expense> Thise3 = (from m in db.Expenses
-                                        where m.Type != "Pay" && m.Type != "Bill" && m.Date.Month == DateTime.Today.Month
+                                        where m.Type != "Pay" && m.Type != "Bill" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                         select m).ToList<Expense>();
                 if (Thise3.Any())
                 {
@@ -125,7 +125,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of Month's Overall Income
                 List<IncomeHistory> IncH = (from m in db.Incomes.OrderBy(m=>m.Date)
-                                            group m by (m.Date.Month) into m
+                                            group m by new { m.Date.Year, m.Date.Month } into m
                                             select new IncomeHistory()
                                             {
                                                 forMonth = m.Select(y => y.Date).FirstOrDefault(),
@@ -137,7 +137,7 @@ namespace FitnessTime.Controllers
 
                 //Calculation of Month's Overall Expense
                 List<ExpenseHistory> ExpH = (from m in db.Expenses.OrderBy(m => m.Date)
-                                            group m by (m.Date.Month) into m
+                                            group m by new { m.Date.Year, m.Date.Month } into m
                                             select new ExpenseHistory()
                                             {
                                                 forMonth = m.Select(y => y.Date).FirstOrDefault(),
@@ -318,6 +318,7 @@ namespace FitnessTime.Controllers
                 if (ModelState.IsValid)
                 {
                     FitnessTimeEntity fitdb = new FitnessTimeEntity();
+                    UserToUpdate.Id = Convert.ToInt32(Session["Id"]);
                     User UserIsAny = (from User in fitdb.Users where User.Email == UserToUpdate.Email select User).SingleOrDefault();
                     if (UserIsAny != null)
                     {
@@ -337,10 +338,10 @@ namespace FitnessTime.Controllers
                             Session["Name"] = UserToUpdate.Name;
                             // Checking for new picture
                             HttpPostedFileBase file = Request.Files[0];
-                            if (file.ContentLength > 0)
+                            if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
                             {
                                 string fileName = Path.GetExtension(file.FileName);
-                                string serverFile = DateTime.Today.Date.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
+                                string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
                                 string path = Server.MapPath("~/images/Profile/");
                                 file.SaveAs(path + serverFile);
                                 u.Picture = serverFile;
@@ -375,10 +376,10 @@ namespace FitnessTime.Controllers
                         Session["Name"] = UserToUpdate.Name;
                         // Checking for new picture
                         HttpPostedFileBase file = Request.Files[0];
-                        if (file.ContentLength > 0)
+                        if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
                         {
                             string fileName = Path.GetExtension(file.FileName);
-                            string serverFile = DateTime.Today.Date.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
+                            string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
                             string path = Server.MapPath("~/images/Profile/");
                             file.SaveAs(path + serverFile);
                             u.Picture = serverFile;
@@ -404,6 +405,7 @@ namespace FitnessTime.Controllers
 
         //CHANGE PASSWORD
 
+        [HttpPost]
         public JsonResult ChangePass(string o, string n, string c)
         {
             if (Session["Id"] != null && Session["Authority"].Equals("Admin") == true)
@@ -439,6 +441,7 @@ namespace FitnessTime.Controllers
 
         //EQUIPMENT METHOD
 
+        [HttpPost]
         public JsonResult EquipMe(string a, string b, string d)
         {
             if (Session["Id"] != null && Session["Authority"].Equals("Admin") == true)
@@ -579,7 +582,7 @@ namespace FitnessTime.Controllers
 
                     //Checking if user paid this month's fee or not
                     Fee fee = db.Fees.Find(1);
-                    if (db.Incomes.Where(m => m.Uid == NewUser.Id && m.Date.Month == DateTime.Today.Month && m.Name != "Admission" && m.Name != "Premium").Any())
+                    if (db.Incomes.Where(m => m.Uid == NewUser.Id && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year && m.Name != "Admission" && m.Name != "Premium").Any())
                     {
                         NewUser.Amount = 0;
                     }
@@ -655,7 +658,7 @@ namespace FitnessTime.Controllers
 
                     //Checking if user paid this month's fee or not
                     Fee fee = db.Fees.Find(1);
-                    if (db.Incomes.Where(m => m.Uid == NewUser.Id && m.Date.Month == DateTime.Today.Month && m.Name != "Admission" && m.Name != "Premium").Any())
+                    if (db.Incomes.Where(m => m.Uid == NewUser.Id && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year && m.Name != "Admission" && m.Name != "Premium").Any())
                     {
                         NewUser.Amount = 0;
                     }
@@ -703,8 +706,13 @@ namespace FitnessTime.Controllers
 
         //Verification About new User
 
+        [HttpPost]
         public JsonResult Verify()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
@@ -725,8 +733,13 @@ namespace FitnessTime.Controllers
 
         //Verification FeeChange User
 
+        [HttpPost]
         public JsonResult VerifyFee(string id, string am)
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             int intId = Convert.ToInt32(id);
             int intAm = Convert.ToInt32(am);
             FitnessTimeEntity db = new FitnessTimeEntity();
@@ -754,8 +767,13 @@ namespace FitnessTime.Controllers
 
         //Accept membership for premium
 
+        [HttpPost]
         public JsonResult MemAccept()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
@@ -774,8 +792,13 @@ namespace FitnessTime.Controllers
 
         //Reject membership for premium
 
+        [HttpPost]
         public JsonResult Reject()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
@@ -788,8 +811,13 @@ namespace FitnessTime.Controllers
 
 
 
+        [HttpPost]
         public JsonResult Block()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
@@ -803,8 +831,13 @@ namespace FitnessTime.Controllers
 
 
 
+        [HttpPost]
         public JsonResult Notify()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             FitnessTimeEntity db = new FitnessTimeEntity();
             News n = new News();
             n.FromId = Convert.ToInt32(Session["Id"]);
@@ -822,8 +855,13 @@ namespace FitnessTime.Controllers
 
 
 
+        [HttpPost]
         public JsonResult Unblock()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
@@ -837,8 +875,13 @@ namespace FitnessTime.Controllers
 
 
 
+        [HttpPost]
         public JsonResult Delete()
         {
+            if (Session["Id"] == null || Session["Authority"].Equals("Admin") == false)
+            {
+                return Json("Please Login again...", JsonRequestBehavior.AllowGet);
+            }
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
