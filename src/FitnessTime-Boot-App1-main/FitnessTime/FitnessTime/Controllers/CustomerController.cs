@@ -1,8 +1,0 @@
-using System.Web.Mvc;
-
-namespace FitnessTime.Controllers
-{
-    public partial class CustomerController : Controller
-    {
-    }
-}
