@@ -18,12 +18,12 @@ namespace FitnessTime.Controllers
                 FitnessTimeEntity db = new FitnessTimeEntity();
 
                 //Calculation of This Month's Incom
-                List<Income> Thism = (from m in db.Incomes
+                List<Income> Incomes = (from m in db.Incomes
                                       where m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
-                if (Thism.Any())
+                if (Incomes.Any())
                 {
-                    ViewBag.Income = Thism.Sum(m => m.Amount); //For Sure Any Way
+                    ViewBag.Income = Incomes.Sum(m => m.Amount); //For Sure Any Way
                 }
                 else
                 {
@@ -31,12 +31,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Expenses
-                List<Expense> Thise = (from m in db.Expenses
+                List<Expense> Expenses = (from m in db.Expenses
                                        where m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Expense>();
-                if (Thise.Any())
+                if (Expenses.Any())
                 {
-                    ViewBag.Expense = Thise.Sum(m => m.Amount); //For Sure Any Way
+                    ViewBag.Expense = Expenses.Sum(m => m.Amount); //For Sure Any Way
                 }
                 else
                 {
@@ -44,12 +44,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Monthly Income
-                List<Income> Thism1 = (from m in db.Incomes
+                List<Income> MonthlyIncomes = (from m in db.Incomes
                                       where (m.Name == "Regular" || m.Name == "Premium Monthly") && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
-                if (Thism1.Any())
+                if (MonthlyIncomes.Any())
                 {
-                    ViewBag.Monthly = Thism1.Sum(m => m.Amount); //For Sure Any Way
+                    ViewBag.Monthly = MonthlyIncomes.Sum(m => m.Amount); //For Sure Any Way
                 }
                 else
                 {
@@ -57,12 +57,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Admission Income
-                List<Income> Thisa = (from m in db.Incomes
+                List<Income> AdmissionIncomes = (from m in db.Incomes
                                        where m.Name == "Admission" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Income>();
-                if (Thisa.Any())
+                if (AdmissionIncomes.Any())
                 {
-                    ViewBag.Admissions = Thisa.Sum(m => m.Amount);
+                    ViewBag.Admissions = AdmissionIncomes.Sum(m => m.Amount);
                 }
                 else
                 {
@@ -70,12 +70,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Premium Income
-                List<Income> Thism2 = (from m in db.Incomes
+                List<Income> PremiumIncomes = (from m in db.Incomes
                                       where m.Name == "Premium" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                       select m).ToList<Income>();
-                if (Thism2.Any())
+                if (PremiumIncomes.Any())
                 {
-                    ViewBag.Premium = Thism2.Sum(m => m.Amount);
+                    ViewBag.Premium = PremiumIncomes.Sum(m => m.Amount);
                 }
                 else
                 {
@@ -83,12 +83,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Staff Expense
-                List<Expense> Thise1 = (from m in db.Expenses
+                List<Expense> StaffExpenses = (from m in db.Expenses
                                        where m.Type == "Pay" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                        select m).ToList<Expense>();
-                if (Thise1.Any())
+                if (StaffExpenses.Any())
                 {
-                    ViewBag.Staff = Thise1.Sum(m => m.Amount); //For Sure Any Way
+                    ViewBag.Staff = StaffExpenses.Sum(m => m.Amount); //For Sure Any Way
                 }
                 else
                 {
@@ -96,12 +96,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Bill Expense
-                List<Expense> Thise2 = (from m in db.Expenses
+                List<Expense> BillExpenses = (from m in db.Expenses
                                         where m.Type == "Bill" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                         select m).ToList<Expense>();
-                if (Thise2.Any())
+                if (BillExpenses.Any())
                 {
-                    ViewBag.Bills = Thise2.Sum(m => m.Amount); //For Sure Any Way
+                    ViewBag.Bills = BillExpenses.Sum(m => m.Amount); //For Sure Any Way
                 }
                 else
                 {
@@ -109,12 +109,12 @@ namespace FitnessTime.Controllers
                 }
 
                 //Calculation of This Month's Other Expense
-                List<Expense> Thise3 = (from m in db.Expenses
+                List<Expense> OtherExpenses = (from m in db.Expenses
                                         where m.Type != "Pay" && m.Type != "Bill" && m.Date.Month == DateTime.Today.Month && m.Date.Year == DateTime.Today.Year
                                         select m).ToList<Expense>();
-                if (Thise3.Any())
+                if (OtherExpenses.Any())
                 {
-                    ViewBag.Others = Thise3.Sum(m => m.Amount);
+                    ViewBag.Others = OtherExpenses.Sum(m => m.Amount);
                 }
                 else
                 {
@@ -340,8 +340,8 @@ namespace FitnessTime.Controllers
                             HttpPostedFileBase file = Request.Files[0];
                             if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
                             {
-                                string fileName = Path.GetExtension(file.FileName);
-                                string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
+                                string extension = Path.GetExtension(file.FileName);
+                                string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + extension;
                                 string path = Server.MapPath("~/images/Profile/");
                                 file.SaveAs(path + serverFile);
                                 u.Picture = serverFile;
@@ -378,8 +378,8 @@ namespace FitnessTime.Controllers
                         HttpPostedFileBase file = Request.Files[0];
                         if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
                         {
-                            string fileName = Path.GetExtension(file.FileName);
-                            string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + fileName;
+                            string extension = Path.GetExtension(file.FileName);
+                            string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + extension;
                             string path = Server.MapPath("~/images/Profile/");
                             file.SaveAs(path + serverFile);
                             u.Picture = serverFile;
@@ -447,7 +447,6 @@ namespace FitnessTime.Controllers
             if (Session["Id"] != null && Session["Authority"].Equals("Admin") == true)
             {
                 FitnessTimeEntity fitdb = new FitnessTimeEntity();
-                int id = Convert.ToInt32(Session["Id"]);
                 Equipment Eq = new Equipment();
                 Eq.Id = 0;
                 Eq.Name = a;
@@ -743,7 +742,7 @@ namespace FitnessTime.Controllers
             int intId = Convert.ToInt32(id);
             int intAm = Convert.ToInt32(am);
             FitnessTimeEntity db = new FitnessTimeEntity();
-            User u = db.Users.Find(Convert.ToInt32(id));
+            User u = db.Users.Find(intId);
             Income i = new Income();
             i.Id = 1;
             if (u.Type == "Premium")
@@ -821,7 +820,6 @@ namespace FitnessTime.Controllers
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
-            Fee f = db.Fees.Find(1);
             u.Status = "Block";
             db.SaveChanges();
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
@@ -865,7 +863,6 @@ namespace FitnessTime.Controllers
             string id = Request["Id"];
             FitnessTimeEntity db = new FitnessTimeEntity();
             User u = db.Users.Find(Convert.ToInt32(id));
-            Fee f = db.Fees.Find(1);
             u.Status = "Active";
             db.SaveChanges();
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);

@@ -26,7 +26,7 @@ namespace FitnessTime.Controllers
 
                 if (Session["Type"].Equals("Premium"))
                 {
-                    allNews = db.News.Where(m => (m.For == "All" || m.For == "Customers" || m.For == "Premium")).OrderByDescending(m => m.Date);
+                    allNews = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
                     var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderByDescending(m => m.Date).ToList();
                     if (appointments.Any())
                     {
@@ -58,7 +58,7 @@ namespace FitnessTime.Controllers
                 }
                 else
                 {
-                    allNews = db.News.Where(m => (m.For == "All" || m.For == "Customers" || m.For == "Regular")).OrderByDescending(m => m.Date);
+                    allNews = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
                     var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderBy(m => m.Date).ToList();
                     if (appointments.Any())
                     {

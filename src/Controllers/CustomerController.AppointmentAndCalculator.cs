@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using FitnessTime.Models;
@@ -8,19 +9,19 @@ namespace FitnessTime.Controllers
 {
     public partial class CustomerController : Controller
     {
-        [System.Web.Mvc.HttpGet]
+        [HttpGet]
         public ActionResult Appointment()
         {
-            if ((Session["Id"] != null) && (Session["Authority"].Equals("Customer")) && Session["Status"].Equals("Active"))
+            if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active"))
             {
                 var id = Convert.ToInt32(Session["Id"]);
-                var allNews = new System.Collections.Generic.List<News>();
+                var allNews = new List<News>();
                 var db = new FitnessTimeEntity();
                 var news = db.News.OrderByDescending(m => m.Date);
                 if (Session["Type"].Equals("Premium"))
                 {
                     news = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
-                    var appointments = db.Appointments.Where(m => ((DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now)) && m.Cid == id)).OrderByDescending(m => m.Date).ToList();
+                    var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderByDescending(m => m.Date).ToList();
                     if (appointments.Any())
                     {
                         foreach (var appointment in appointments)
@@ -52,7 +53,7 @@ namespace FitnessTime.Controllers
                 else
                 {
                     news = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
-                    var appointments = db.Appointments.Where(m => ((DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now)) && m.Cid == id)).OrderBy(m => m.Date).ToList();
+                    var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderBy(m => m.Date).ToList();
                     if (appointments.Any())
                     {
                         foreach (var appointment in appointments)
@@ -100,19 +101,19 @@ namespace FitnessTime.Controllers
             return RedirectToAction("SignIn", "Home");
         }
 
-        [System.Web.Mvc.HttpGet]
+        [HttpGet]
         public ActionResult Calculator()
         {
-            if ((Session["Id"] != null) && (Session["Authority"].Equals("Customer")) && Session["Status"].Equals("Active"))
+            if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active"))
             {
                 var id = Convert.ToInt32(Session["Id"]);
-                var allNews = new System.Collections.Generic.List<News>();
+                var allNews = new List<News>();
                 var db = new FitnessTimeEntity();
                 var news = db.News.OrderByDescending(m => m.Date);
                 if (Session["Type"].Equals("Premium"))
                 {
                     news = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
-                    var appointments = db.Appointments.Where(m => ((DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now)) && m.Cid == id)).OrderByDescending(m => m.Date).ToList();
+                    var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderByDescending(m => m.Date).ToList();
                     if (appointments.Any())
                     {
                         foreach (var appointment in appointments)
@@ -144,7 +145,7 @@ namespace FitnessTime.Controllers
                 else
                 {
                     news = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
-                    var appointments = db.Appointments.Where(m => ((DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now)) && m.Cid == id)).OrderBy(m => m.Date).ToList();
+                    var appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderBy(m => m.Date).ToList();
                     if (appointments.Any())
                     {
                         foreach (var appointment in appointments)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using FitnessTime.Models;
-using System.IO.Compression;
 using System.Data.Entity;
 
 namespace FitnessTime.Controllers
@@ -99,7 +98,7 @@ namespace FitnessTime.Controllers
                 {
                     NewsList.AddRange(News);
                     ViewBag.AllNews = NewsList;
-                    ViewBag.NewsCount = NewsList.Count();
+                    ViewBag.NewsCount = NewsList.Count;
                 }
                 else
                 {
@@ -213,7 +212,7 @@ namespace FitnessTime.Controllers
                 {
                     NewsList.AddRange(News);
                     ViewBag.AllNews = NewsList;
-                    ViewBag.NewsCount = NewsList.Count();
+                    ViewBag.NewsCount = NewsList.Count;
                 }
                 else
                 {

@@ -14,7 +14,7 @@ namespace FitnessTime.Controllers
         public ActionResult DailyProgress(WeightProgress todaysWeight)
         {
             if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active")) {
-                int Id = Convert.ToInt32(Session["Id"]);
+                int id = Convert.ToInt32(Session["Id"]);
                 List<News> AppointmentNews = new List<News>();
                 FitnessTimeEntity db = new FitnessTimeEntity();
                 //Getting News
@@ -24,7 +24,7 @@ namespace FitnessTime.Controllers
                     allNews = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
 
                     //Notifying for Appointment
-                    List<Appointment> MyAppointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(System.DateTime.Now) && m.Cid == Id)
+                    List<Appointment> MyAppointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id)
                         .OrderByDescending(m => m.Date).ToList();
                     if (MyAppointments.Any())
                     {
@@ -61,7 +61,7 @@ namespace FitnessTime.Controllers
                     allNews = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
 
                     //Notifying for Appointment
-                    List<Appointment> MyAppointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(System.DateTime.Now) && m.Cid == Id)
+                    List<Appointment> MyAppointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id)
                         .OrderBy(m => m.Date).ToList();
                     if (MyAppointments.Any())
                     {
@@ -107,8 +107,6 @@ namespace FitnessTime.Controllers
                     ViewBag.AllNews = null;
                     ViewBag.NewsCount = 0;
                 }
-                int id = Convert.ToInt32(Session["Id"]);
-                
                 db = new FitnessTimeEntity();
                 IOrderedQueryable<WeightProgress> weights = db.WeightProgresses.Where(m => m.Uid == id).OrderBy(m => m.Date);
                 if (weights.Any())
@@ -124,7 +122,7 @@ namespace FitnessTime.Controllers
                 }
                 todaysWeight.Uid = Convert.ToInt32(Session["Id"]);
                 todaysWeight.Id = 1;
-                todaysWeight.Date = System.DateTime.Now;
+                todaysWeight.Date = DateTime.Now;
                 db.WeightProgresses.Add(todaysWeight);
                 db.SaveChanges();
                 ViewBag.Error = true;

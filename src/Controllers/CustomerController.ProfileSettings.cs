@@ -13,7 +13,7 @@ namespace FitnessTime.Controllers
         [HttpGet]
         public ActionResult ProfileSettings()
         {
-            if (Session["Id"] != null && (Session["Authority"].Equals("Customer")) && (Session["Status"].Equals("Active")))
+            if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active"))
             {
                 var UserId = Convert.ToInt32(Session["Id"]);
 
@@ -32,27 +32,27 @@ namespace FitnessTime.Controllers
                     {
                         foreach (var appo in appos)
                         {
-                            var apponoti = new News();
+                            var notice = new News();
 
                             if (appo.Summary == "Accepted")
                             {
-                                apponoti.Id = 1;
-                                apponoti.Subject = "You Appointment has been scheduled at " + appo.Time + " on " + appo.Date.ToLongDateString() + " with " + appo.User1.Name + ".";
-                                apponoti.Details = appo.Details;
-                                apponoti.For = "Specific";
-                                apponoti.Date = appo.Date;
-                                apponoti.FromId = appo.Nid;
-                                allnews.Add(apponoti);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + appo.Time + " on " + appo.Date.ToLongDateString() + " with " + appo.User1.Name + ".";
+                                notice.Details = appo.Details;
+                                notice.For = "Specific";
+                                notice.Date = appo.Date;
+                                notice.FromId = appo.Nid;
+                                allnews.Add(notice);
                             }
                             else if (appo.Summary == "Rejected")
                             {
-                                apponoti.Id = 1;
-                                apponoti.Subject = "You Appointment has been denied by: " + appo.User1.Name + ".";
-                                apponoti.Details = appo.Details;
-                                apponoti.For = "Specific";
-                                apponoti.Date = appo.Date;
-                                apponoti.FromId = appo.Nid;
-                                allnews.Add(apponoti);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + appo.User1.Name + ".";
+                                notice.Details = appo.Details;
+                                notice.For = "Specific";
+                                notice.Date = appo.Date;
+                                notice.FromId = appo.Nid;
+                                allnews.Add(notice);
                             }
 
 
@@ -73,29 +73,29 @@ namespace FitnessTime.Controllers
                     {
                         foreach (var appo in appos)
                         {
-                            var apponoti = new News();
+                            var notice = new News();
 
                             if (appo.Summary == "Accepted")
                             {
-                                apponoti.Id = 1;
-                                apponoti.Subject = "You Appointment has been scheduled at " + appo.Time + " on " + appo.Date.ToLongDateString() + " with " + appo.User1.Name + ".";
-                                apponoti.Details = appo.Details;
-                                apponoti.For = "Specific";
-                                apponoti.Date = appo.Date;
-                                apponoti.FromId = appo.Nid;
-                                apponoti.User = appo.User1;
-                                allnews.Add(apponoti);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + appo.Time + " on " + appo.Date.ToLongDateString() + " with " + appo.User1.Name + ".";
+                                notice.Details = appo.Details;
+                                notice.For = "Specific";
+                                notice.Date = appo.Date;
+                                notice.FromId = appo.Nid;
+                                notice.User = appo.User1;
+                                allnews.Add(notice);
                             }
                             else if (appo.Summary == "Rejected")
                             {
-                                apponoti.Id = 1;
-                                apponoti.Subject = "You Appointment has been denied by: " + appo.User1.Name + ".";
-                                apponoti.Details = appo.Details;
-                                apponoti.For = "Specific";
-                                apponoti.Date = appo.Date;
-                                apponoti.FromId = appo.Nid;
-                                apponoti.User = appo.User1;
-                                allnews.Add(apponoti);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + appo.User1.Name + ".";
+                                notice.Details = appo.Details;
+                                notice.For = "Specific";
+                                notice.Date = appo.Date;
+                                notice.FromId = appo.Nid;
+                                notice.User = appo.User1;
+                                allnews.Add(notice);
                             }
 
 
@@ -108,7 +108,7 @@ namespace FitnessTime.Controllers
                 {
                     allnews.AddRange(notifications);
                     ViewBag.AllNews = allnews;
-                    ViewBag.NewsCount = allnews.Count();
+                    ViewBag.NewsCount = allnews.Count;
                 }
                 else
                 {
@@ -117,9 +117,8 @@ namespace FitnessTime.Controllers
                 }
 
                 var db1 = new FitnessTimeEntity();
-                var UID = Convert.ToInt32(Session["Id"]);
 
-                var UserMod = db1.Users.Find(UID);
+                var UserMod = db1.Users.Find(UserId);
 
                 ViewBag.Error = false;
 

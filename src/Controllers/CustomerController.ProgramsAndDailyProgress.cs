@@ -5,7 +5,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using System.Net.Mail;
 
 namespace FitnessTime.Controllers
 {
@@ -19,13 +18,13 @@ namespace FitnessTime.Controllers
             {
                 return Json("Please Login again...", JsonRequestBehavior.AllowGet);
             }
-            FitnessTimeEntity sf = new FitnessTimeEntity();
+            FitnessTimeEntity db = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);
-            Yoga y = sf.Yogas.SingleOrDefault(m => m.Uid == uid);
+            Yoga y = db.Yogas.SingleOrDefault(m => m.Uid == uid);
             if (y != null)
             {
-                sf.Yogas.Remove(y);
-                sf.SaveChanges();
+                db.Yogas.Remove(y);
+                db.SaveChanges();
             }
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
@@ -37,13 +36,13 @@ namespace FitnessTime.Controllers
             {
                 return Json("Please Login again...", JsonRequestBehavior.AllowGet);
             }
-            FitnessTimeEntity sf = new FitnessTimeEntity();
+            FitnessTimeEntity db = new FitnessTimeEntity();
             Physical p = new Physical();
             p.Id = 1;
             p.JoiningDate = DateTime.Now;
             p.Uid = Convert.ToInt32(Session["Id"]);
-            sf.Physicals.Add(p);
-            sf.SaveChanges();
+            db.Physicals.Add(p);
+            db.SaveChanges();
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
@@ -54,13 +53,13 @@ namespace FitnessTime.Controllers
             {
                 return Json("Please Login again...", JsonRequestBehavior.AllowGet);
             }
-            FitnessTimeEntity sf = new FitnessTimeEntity();
+            FitnessTimeEntity db = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);
-            Physical p = sf.Physicals.SingleOrDefault(m => m.Uid == uid);
+            Physical p = db.Physicals.SingleOrDefault(m => m.Uid == uid);
             if (p != null)
             {
-                sf.Physicals.Remove(p);
-                sf.SaveChanges();
+                db.Physicals.Remove(p);
+                db.SaveChanges();
             }
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
@@ -72,13 +71,13 @@ namespace FitnessTime.Controllers
             {
                 return Json("Please Login again...", JsonRequestBehavior.AllowGet);
             }
-            FitnessTimeEntity sf = new FitnessTimeEntity();
+            FitnessTimeEntity db = new FitnessTimeEntity();
             Cardio c = new Cardio();
             c.Id = 1;
             c.JoiningDate = DateTime.Now;
             c.Uid = Convert.ToInt32(Session["Id"]);
-            sf.Cardios.Add(c);
-            sf.SaveChanges();
+            db.Cardios.Add(c);
+            db.SaveChanges();
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
 
@@ -89,13 +88,13 @@ namespace FitnessTime.Controllers
             {
                 return Json("Please Login again...", JsonRequestBehavior.AllowGet);
             }
-            FitnessTimeEntity sf = new FitnessTimeEntity();
+            FitnessTimeEntity db = new FitnessTimeEntity();
             int uid = Convert.ToInt32(Session["Id"]);         
-            Cardio c = sf.Cardios.SingleOrDefault(m => m.Uid == uid);
+            Cardio c = db.Cardios.SingleOrDefault(m => m.Uid == uid);
             if (c != null)
             {
-                sf.Cardios.Remove(c);
-                sf.SaveChanges();
+                db.Cardios.Remove(c);
+                db.SaveChanges();
             }
             return Json("Kam ho gya", JsonRequestBehavior.AllowGet);
         }
@@ -106,84 +105,84 @@ namespace FitnessTime.Controllers
         {
             if (Session["Id"] != null && Session["Authority"].Equals("Customer") && Session["Status"].Equals("Active"))
             {
-                int mId = Convert.ToInt32(Session["Id"]);
-                List<FitnessTime.Models.News> alN = new List<FitnessTime.Models.News>();
-                FitnessTimeEntity e = new FitnessTimeEntity();
+                int id = Convert.ToInt32(Session["Id"]);
+                List<FitnessTime.Models.News> allNews = new List<FitnessTime.Models.News>();
+                FitnessTimeEntity db = new FitnessTimeEntity();
                 //Getting News
-                var News = e.News.OrderByDescending(m => m.Date);
+                var News = db.News.OrderByDescending(m => m.Date);
                 if (Session["Type"].Equals("Premium"))
                 {
-                    News = e.News.Where(m => m.For == ("All") || m.For == ("Customers") || m.For == ("Premium")).OrderByDescending(m => m.Date);
-                    List<Appointment> anot = e.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(System.DateTime.Now) && m.Cid == (mId)).OrderByDescending(m => m.Date).ToList();
-                    if (anot.Any())
+                    News = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
+                    List<Appointment> appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderByDescending(m => m.Date).ToList();
+                    if (appointments.Any())
                     {
-                        foreach (var item in anot)
+                        foreach (var item in appointments)
                         {
-                            FitnessTime.Models.News obj = new FitnessTime.Models.News();
+                            FitnessTime.Models.News notice = new FitnessTime.Models.News();
                             if (item.Summary == "Accepted")
                             {
-                                obj.Id = 1;
-                                obj.Subject = "You Appointment has been scheduled at " + item.Time + " on " + item.Date.ToLongDateString() + " with " + item.User1.Name + ".";
-                                obj.Details = item.Details;
-                                obj.For = "Specific";
-                                obj.Date = item.Date;
-                                obj.FromId = item.Nid;
-                                alN.Add(obj);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + item.Time + " on " + item.Date.ToLongDateString() + " with " + item.User1.Name + ".";
+                                notice.Details = item.Details;
+                                notice.For = "Specific";
+                                notice.Date = item.Date;
+                                notice.FromId = item.Nid;
+                                allNews.Add(notice);
                             }
                             else if (item.Summary == "Rejected")
                             {
-                                obj.Id = 1;
-                                obj.Subject = "You Appointment has been denied by: " + item.User1.Name + ".";
-                                obj.Details = item.Details;
-                                obj.For = "Specific";
-                                obj.Date = item.Date;
-                                obj.FromId = item.Nid;
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + item.User1.Name + ".";
+                                notice.Details = item.Details;
+                                notice.For = "Specific";
+                                notice.Date = item.Date;
+                                notice.FromId = item.Nid;
 
-                                alN.Add(obj);
+                                allNews.Add(notice);
                             }
                         }
                     }
                 }
                 else
                 {
-                    News = e.News.Where(m => m.For == ("All") || m.For == ("Customers") || m.For == ("Regular")).OrderByDescending(m => m.Date);
-                    List<Appointment> anot = e.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(System.DateTime.Now) && m.Cid == (mId)).OrderBy(m => m.Date).ToList();
-                    if (anot.Any())
+                    News = db.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
+                    List<Appointment> appointments = db.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == id).OrderBy(m => m.Date).ToList();
+                    if (appointments.Any())
                     {
-                        foreach (var item in anot)
+                        foreach (var item in appointments)
                         {
-                            FitnessTime.Models.News obj = new FitnessTime.Models.News();
+                            FitnessTime.Models.News notice = new FitnessTime.Models.News();
                             if (item.Summary == "Accepted")
                             {
-                                obj.Id = 1;
-                                obj.Subject = "You Appointment has been scheduled at " + item.Time + " on " + item.Date.ToLongDateString() + " with " + item.User1.Name + ".";
-                                obj.Details = item.Details;
-                                obj.For = "Specific";
-                                obj.Date = item.Date;
-                                obj.FromId = item.Nid;
-                                obj.User = item.User1;
-                                alN.Add(obj);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + item.Time + " on " + item.Date.ToLongDateString() + " with " + item.User1.Name + ".";
+                                notice.Details = item.Details;
+                                notice.For = "Specific";
+                                notice.Date = item.Date;
+                                notice.FromId = item.Nid;
+                                notice.User = item.User1;
+                                allNews.Add(notice);
                             }
                             else if (item.Summary == "Rejected")
                             {
-                                obj.Id = 1;
-                                obj.Subject = "You Appointment has been denied by: " + item.User1.Name + ".";
-                                obj.Details = item.Details;
-                                obj.For = "Specific";
-                                obj.Date = item.Date;
-                                obj.FromId = item.Nid;
-                                obj.User = item.User1;
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + item.User1.Name + ".";
+                                notice.Details = item.Details;
+                                notice.For = "Specific";
+                                notice.Date = item.Date;
+                                notice.FromId = item.Nid;
+                                notice.User = item.User1;
 
-                                alN.Add(obj);
+                                allNews.Add(notice);
                             }
                         }
                     }
                 }
-                if (News.Any() || alN.Any())
+                if (News.Any() || allNews.Any())
                 {
-                    alN.AddRange(News);
-                    ViewBag.AllNews = alN;
-                    ViewBag.NewsCount = (alN).Count;
+                    allNews.AddRange(News);
+                    ViewBag.AllNews = allNews;
+                    ViewBag.NewsCount = allNews.Count;
                 }
                 else
                 {
@@ -192,8 +191,7 @@ namespace FitnessTime.Controllers
                 }
 
                 //Getting Progress
-                int id = Convert.ToInt32(Session["Id"]);
-                var History = new FitnessTimeEntity().WeightProgresses.Where(m => m.Uid == (id)).OrderBy(m => m.Date);
+                var History = new FitnessTimeEntity().WeightProgresses.Where(m => m.Uid == id).OrderBy(m => m.Date);
                 if (History.Any())
                 {
                     List<WeightProgress> list = History.ToList();

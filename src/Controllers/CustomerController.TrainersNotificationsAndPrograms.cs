@@ -23,7 +23,7 @@ namespace FitnessTime.Controllers
                 if (Session["Type"].Equals("Premium"))
                 {
                     news = from m in db.News
-                           where m.For == "All" || m.For == "Customers" || (m.For == "Premium")
+                           where m.For == "All" || m.For == "Customers" || m.For == "Premium"
                            orderby m.Date descending
                            select m;
                     List<Appointment> appoints = db.Appointments
@@ -34,26 +34,26 @@ namespace FitnessTime.Controllers
                     {
                         foreach (Appointment appoint in appoints)
                         {
-                            News list = new News();
+                            News notice = new News();
                             if (appoint.Summary == "Accepted")
                             {
-                                list.Id = 1;
-                                list.Subject = "You Appointment has been scheduled at " + appoint.Time + " on " + appoint.Date.ToLongDateString() + " with " + appoint.User1.Name + ".";
-                                list.Details = appoint.Details;
-                                list.For = "Specific";
-                                list.Date = appoint.Date;
-                                list.FromId = appoint.Nid;
-                                allNews.Add(list);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + appoint.Time + " on " + appoint.Date.ToLongDateString() + " with " + appoint.User1.Name + ".";
+                                notice.Details = appoint.Details;
+                                notice.For = "Specific";
+                                notice.Date = appoint.Date;
+                                notice.FromId = appoint.Nid;
+                                allNews.Add(notice);
                             }
                             else if (appoint.Summary == "Rejected")
                             {
-                                list.Id = 1;
-                                list.Subject = "You Appointment has been denied by: " + appoint.User1.Name + ".";
-                                list.Details = appoint.Details;
-                                list.For = "Specific";
-                                list.Date = appoint.Date;
-                                list.FromId = appoint.Nid;
-                                allNews.Add(list);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + appoint.User1.Name + ".";
+                                notice.Details = appoint.Details;
+                                notice.For = "Specific";
+                                notice.Date = appoint.Date;
+                                notice.FromId = appoint.Nid;
+                                allNews.Add(notice);
                             }
                         }
                     }
@@ -61,7 +61,7 @@ namespace FitnessTime.Controllers
                 else
                 {
                     news = from m in db.News
-                           where m.For == "All" || m.For == "Customers" || (m.For == "Regular")
+                           where m.For == "All" || m.For == "Customers" || m.For == "Regular"
                            orderby m.Date descending
                            select m;
                     List<Appointment> appoints = db.Appointments
@@ -72,28 +72,28 @@ namespace FitnessTime.Controllers
                     {
                         foreach (Appointment appoint in appoints)
                         {
-                            News list = new News();
+                            News notice = new News();
                             if (appoint.Summary == "Accepted")
                             {
-                                list.Id = 1;
-                                list.Subject = "You Appointment has been scheduled at " + appoint.Time + " on " + appoint.Date.ToLongDateString() + " with " + appoint.User1.Name + ".";
-                                list.Details = appoint.Details;
-                                list.For = "Specific";
-                                list.Date = appoint.Date;
-                                list.FromId = appoint.Nid;
-                                list.User = appoint.User1;
-                                allNews.Add(list);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been scheduled at " + appoint.Time + " on " + appoint.Date.ToLongDateString() + " with " + appoint.User1.Name + ".";
+                                notice.Details = appoint.Details;
+                                notice.For = "Specific";
+                                notice.Date = appoint.Date;
+                                notice.FromId = appoint.Nid;
+                                notice.User = appoint.User1;
+                                allNews.Add(notice);
                             }
                             else if (appoint.Summary == "Rejected")
                             {
-                                list.Id = 1;
-                                list.Subject = "You Appointment has been denied by: " + appoint.User1.Name + ".";
-                                list.Details = appoint.Details;
-                                list.For = "Specific";
-                                list.Date = appoint.Date;
-                                list.FromId = appoint.Nid;
-                                list.User = appoint.User1;
-                                allNews.Add(list);
+                                notice.Id = 1;
+                                notice.Subject = "You Appointment has been denied by: " + appoint.User1.Name + ".";
+                                notice.Details = appoint.Details;
+                                notice.For = "Specific";
+                                notice.Date = appoint.Date;
+                                notice.FromId = appoint.Nid;
+                                notice.User = appoint.User1;
+                                allNews.Add(notice);
                             }
                         }
                     }
@@ -111,8 +111,7 @@ namespace FitnessTime.Controllers
                 }
 
                 db = new FitnessTimeEntity();
-                int id = Convert.ToInt32(Session["Id"]);
-                List<Trainer> trainers = db.Trainers.Where(m => m.Uid == id).ToList();
+                List<Trainer> trainers = db.Trainers.Where(m => m.Uid == cid).ToList();
                 List<User> hiredTrainers = new List<User>();
                 foreach (Trainer trainer in trainers)
                 {
@@ -163,7 +162,7 @@ namespace FitnessTime.Controllers
                 if (Session["Type"].Equals("Premium"))
                 {
                     news = from m in db.News
-                           where m.For == "All" || m.For == "Customers" || (m.For == "Premium")
+                           where m.For == "All" || m.For == "Customers" || m.For == "Premium"
                            orderby m.Date descending
                            select m;
                     List<Appointment> appoints = db.Appointments
@@ -203,7 +202,7 @@ namespace FitnessTime.Controllers
                 else
                 {
                     news = from m in db.News
-                           where m.For == "All" || m.For == "Customers" || (m.For == "Regular")
+                           where m.For == "All" || m.For == "Customers" || m.For == "Regular"
                            orderby m.Date descending
                            select m;
                     List<Appointment> appoints = db.Appointments

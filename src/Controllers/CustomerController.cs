@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -21,10 +22,10 @@ namespace FitnessTime.Controllers
                 if (Session["Type"].Equals("Premium"))
                 {
                     allNews = context.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Premium").OrderByDescending(m => m.Date);
-                    var appointmentAccept = context.Appointments.Where(m => System.Data.Entity.DbFunctions.TruncateTime(m.Date) >= System.Data.Entity.DbFunctions.TruncateTime(DateTime.Now) && m.Cid == uid).OrderByDescending(m => m.Date).ToList();
-                    if (appointmentAccept.Any())
+                    var appointments = context.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == uid).OrderByDescending(m => m.Date).ToList();
+                    if (appointments.Any())
                     {
-                        foreach (var item in appointmentAccept)
+                        foreach (var item in appointments)
                         {
                             var news = new News();
                             if (item.Summary == "Accepted")
@@ -55,10 +56,10 @@ namespace FitnessTime.Controllers
                 else
                 {
                     allNews = context.News.Where(m => m.For == "All" || m.For == "Customers" || m.For == "Regular").OrderByDescending(m => m.Date);
-                    var appointmentAccept = context.Appointments.Where(m => System.Data.Entity.DbFunctions.TruncateTime(m.Date) >= System.Data.Entity.DbFunctions.TruncateTime(DateTime.Now) && m.Cid == uid).OrderBy(m => m.Date).ToList();
-                    if (appointmentAccept.Any())
+                    var appointments = context.Appointments.Where(m => DbFunctions.TruncateTime(m.Date) >= DbFunctions.TruncateTime(DateTime.Now) && m.Cid == uid).OrderBy(m => m.Date).ToList();
+                    if (appointments.Any())
                     {
-                        foreach (var item in appointmentAccept)
+                        foreach (var item in appointments)
                         {
                             var news = new News();
                             if (item.Summary == "Accepted")
@@ -101,9 +102,8 @@ namespace FitnessTime.Controllers
 
 
                 var context1 = new FitnessTimeEntity();
-                var ida = Convert.ToInt32(Session["Id"]);
-                var obj = context1.Users.Find(ida);
-                if (obj.Type == "Premium")
+                var user = context1.Users.Find(uid);
+                if (user.Type == "Premium")
                 {
                     ViewBag.Aerobics = true;
                     ViewBag.Yoga = true;
@@ -112,10 +112,10 @@ namespace FitnessTime.Controllers
                 }
                 else
                 {
-                    var isAero = context1.Aerobics.Where(m => m.Uid == ida);
-                    var isYoga = context1.Yogas.Where(m => m.Uid == ida);
-                    var isPhysical = context1.Physicals.Where(m => m.Uid == ida);
-                    var isCardio = context1.Cardios.Where(m => m.Uid == ida);
+                    var isAero = context1.Aerobics.Where(m => m.Uid == uid);
+                    var isYoga = context1.Yogas.Where(m => m.Uid == uid);
+                    var isPhysical = context1.Physicals.Where(m => m.Uid == uid);
+                    var isCardio = context1.Cardios.Where(m => m.Uid == uid);
 
                     if (isAero.Any())
                     {
@@ -162,7 +162,7 @@ namespace FitnessTime.Controllers
                     ViewBag.Tips = null;
                 }
 
-                return View(obj);
+                return View(user);
             }
             else
             {

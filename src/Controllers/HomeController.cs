@@ -83,19 +83,18 @@ namespace FitnessTime.Controllers
                         stringChars[i] = chars[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)chars.Length)];
                     }
                 }
-                var finalString = new String(stringChars);
+                var newPassword = new String(stringChars);
                 // The mailed link carries this token; it holds until the password changes, so only the mailbox's owner can reset it
                 var token = BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(UserToReset.Id + UserToReset.Password))).Replace("-", "");
-                UserToReset.Password = finalString;
+                UserToReset.Password = newPassword;
                 var toEmail = UserToReset.Email;
                 var link = Url.Action("ForgotPass", "Home", new { e = toEmail, t = token }, Request.Url.Scheme);
-                var body = t == token ? "Your New Password is: <b>" + finalString + "</b>" : "Open this link for a new password: <a href=\"" + link + "\">" + link + "</a>";
+                var body = t == token ? "Your New Password is: <b>" + newPassword + "</b>" : "Open this link for a new password: <a href=\"" + link + "\">" + link + "</a>";
                 try
                 {
                     var fromAddress = new MailAddress("sender@mail.example", "FitnessTime - We Care About You...");
                     var toAddress = new MailAddress(toEmail);
                     const string fromPassword = "<smtp-password>";
-                    var message = body;
                     var smtp = new SmtpClient
                     {
                         Host = WebConfigurationManager.AppSettings["SmtpHost"],
@@ -108,7 +107,7 @@ namespace FitnessTime.Controllers
                     var mail = new MailMessage(fromAddress, toAddress);
                     mail.IsBodyHtml = true;
                     mail.Subject = "Reset Password";
-                    mail.Body = message;
+                    mail.Body = body;
                     smtp.Timeout = 200000;
                     smtp.Send(mail);
                     if (t != token)

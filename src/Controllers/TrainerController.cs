@@ -20,21 +20,21 @@ namespace FitnessTime.Controllers
                         ViewBag.AllNews = NewNewsList;
                         ViewBag.NewsCount = NewNewsList.Count;
                         FitnessTimeEntity db = new FitnessTimeEntity();
-                        int id = Convert.ToInt32(Session["ID"]);
-                        List<Trainer> model = db.Trainers.Where(m => m.Tid == id).ToList();
-                        List<User> CourseList = new List<User>();
-                        if (model.Any())
+                        int id = Convert.ToInt32(Session["Id"]);
+                        List<Trainer> Hirings = db.Trainers.Where(m => m.Tid == id).ToList();
+                        List<User> Customers = new List<User>();
+                        if (Hirings.Any())
                         {
-                            foreach (Trainer C in model)
+                            foreach (Trainer Hiring in Hirings)
                             {
-                                CourseList.Add(C.User1);
+                                Customers.Add(Hiring.User1);
                             }
-                            return View(CourseList);
+                            return View(Customers);
                         }
                         else
                         {
-                            CourseList = null;
-                            return View(CourseList);
+                            Customers = null;
+                            return View(Customers);
                         }
                     }
                 }
