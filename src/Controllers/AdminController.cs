@@ -338,7 +338,7 @@ namespace FitnessTime.Controllers
                             Session["Name"] = UserToUpdate.Name;
                             // Checking for new picture
                             HttpPostedFileBase file = Request.Files[0];
-                            if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
+                            if (file.ContentLength > 0 && ProfilePicture.IsImage(file))
                             {
                                 string extension = Path.GetExtension(file.FileName);
                                 string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + extension;
@@ -376,7 +376,7 @@ namespace FitnessTime.Controllers
                         Session["Name"] = UserToUpdate.Name;
                         // Checking for new picture
                         HttpPostedFileBase file = Request.Files[0];
-                        if (file.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
+                        if (file.ContentLength > 0 && ProfilePicture.IsImage(file))
                         {
                             string extension = Path.GetExtension(file.FileName);
                             string serverFile = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + extension;

@@ -122,7 +122,7 @@ namespace FitnessTime.Controllers
                         Session["Name"] = UserToUpdate.Name;
 
                         HttpPostedFileBase file = Request.Files[0];
-                        if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file.FileName).ToLower()))
+                        if (file.ContentLength != 0 && ProfilePicture.IsImage(file))
                         {
                             string ext = Path.GetExtension(file.FileName);
                             string pictureName = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;
@@ -155,7 +155,7 @@ namespace FitnessTime.Controllers
                 Session["Name"] = UserToUpdate.Name;
 
                 HttpPostedFileBase file1 = Request.Files[0];
-                if (file1.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(Path.GetExtension(file1.FileName).ToLower()))
+                if (file1.ContentLength != 0 && ProfilePicture.IsImage(file1))
                 {
                     string ext = Path.GetExtension(file1.FileName);
                     string pictureName = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + ext;

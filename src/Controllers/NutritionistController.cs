@@ -134,7 +134,7 @@ namespace FitnessTime.Controllers
 
                                 #region SaveChanges
                                 HttpPostedFileBase file = Request.Files[0];
-                                if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(file.FileName).ToLower()))
+                                if (file.ContentLength != 0 && ProfilePicture.IsImage(file))
                                 {
                                     #region SaveToWebFolder
                                     string ext = System.IO.Path.GetExtension(file.FileName);
@@ -178,7 +178,7 @@ namespace FitnessTime.Controllers
 
                             #region SaveChanges
                             HttpPostedFileBase file = Request.Files[0];
-                            if (file.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(file.FileName).ToLower()))
+                            if (file.ContentLength != 0 && ProfilePicture.IsImage(file))
                             {
                                 #region SaveToWebFolder
                                 string ext = System.IO.Path.GetExtension(file.FileName);

@@ -167,7 +167,7 @@ namespace FitnessTime.Controllers
                             Session["Name"] = UserToUpdate.Name;
                             Session["Type"] = UserToUpdate.Type;
                             var ImageFile = Request.Files[0];
-                            if (ImageFile.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(ImageFile.FileName).ToLower()))
+                            if (ImageFile.ContentLength != 0 && ProfilePicture.IsImage(ImageFile))
                             {
                                 var FileExtension = System.IO.Path.GetExtension(ImageFile.FileName);
                                 string filename = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
@@ -202,7 +202,7 @@ namespace FitnessTime.Controllers
                                 Session["Name"] = UserToUpdate.Name;
                                 Session["Type"] = UserToUpdate.Type;
                                 var ImageFile = Request.Files[0];
-                                if (ImageFile.ContentLength != 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(ImageFile.FileName).ToLower()))
+                                if (ImageFile.ContentLength != 0 && ProfilePicture.IsImage(ImageFile))
                                 {
                                     var FileExtension = System.IO.Path.GetExtension(ImageFile.FileName);
                                     string filename = DateTime.Now.ToString("yyMMddHHmm") + "_" + Guid.NewGuid().ToString("D") + FileExtension;
